@@ -21,28 +21,28 @@ using static System.Runtime.InteropServices.CallingConvention;
 internal partial class Module1
 {
   // Methods
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = ThisCall), MethodImpl(Unmanaged), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary, EntryPoint = "AssignStringFromString", SetLastError = true, CallingConvention = ThisCall), MethodImpl(Unmanaged), SuppressUnmanagedCodeSecurity]
   public static extern unsafe std.ae* AssignString(std.ae* thisptr, std.ae* other);
 
   /// <summary>
   /// Thiscall passes the target object as the first argument; this overload assigns from an sbyte
   /// pointer instead of from another std.ae.
   /// </summary>
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = ThisCall), MethodImpl(Unmanaged), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary, EntryPoint = "AssignStringFromChars", SetLastError = true, CallingConvention = ThisCall), MethodImpl(Unmanaged), SuppressUnmanagedCodeSecurity]
   public static extern unsafe std.ae* AssignString(std.ae* thisptr, sbyte* ptr);
 
   /// <summary>
   /// UpdateManaged reads this result as a null-terminated ANSI string, so it must stay valid until
   /// Marshal.PtrToStringAnsi has copied it.
   /// </summary>
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = ThisCall), MethodImpl(Unmanaged), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary, EntryPoint = "CStr", SetLastError = true, CallingConvention = ThisCall), MethodImpl(Unmanaged), SuppressUnmanagedCodeSecurity]
   public static extern unsafe sbyte* CStr(std.ae* thisptr);
 
   /// <summary>
   /// The result is marshalled as a one-byte bool; UpdateManaged uses it to choose between
   /// marshalling the text and storing an empty string.
   /// </summary>
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = ThisCall), MethodImpl(Unmanaged), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary, EntryPoint = "IsEmpty", SetLastError = true, CallingConvention = ThisCall), MethodImpl(Unmanaged), SuppressUnmanagedCodeSecurity]
   [return: MarshalAs(UnmanagedType.U1)]
   public static extern unsafe bool IsEmpty(std.ae* thisptr);
 
@@ -50,69 +50,69 @@ internal partial class Module1
   /// Each Construct method takes the memory to build into as thisptr, followed by its settings;
   /// this one takes nothing else.
   /// </summary>
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe ConnectionInfo* ConstructConnectionInfo(ConnectionInfo* thisptr);
 
   /// <summary>
   /// Runs a constructed command against a proxy of the same boost.dx type that CreateProxy builds
   /// into, and reports the outcome as an EFmProxyError.
   /// </summary>
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe EFmProxyError ExecuteCommand(FMCommand* thisptr, boost.dx* fmProxyPtr);
 
   /// <summary>
   /// The delay time is passed through as a raw uint with no range check here.
   /// </summary>
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe DelayCommand* ConstructDelayCommand(DelayCommand* thisptr, std.ao* fmProxy, uint time);
 
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe LoadClicheCommand* ConstructLoadClicheCommand(LoadClicheCommand* thisptr, std.ao* fmProxy, std.al* filePath);
 
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe BackupCommand* ConstructBackupCommand(BackupCommand* thisptr, std.ao* fmProxy, std.ao* binLogFilePath);
 
   /// <summary>
   /// The timeout and mode are plain uints handed on unchecked.
   /// </summary>
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe WaitForAccessCardCommand* ConstructWaitForAccessCardCommand(WaitForAccessCardCommand* thisptr, std.ao* fmProxy, uint timeout, uint mode);
 
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe InvalidateSoftwareCommand* ConstructInvalidateSoftwareCommand(InvalidateSoftwareCommand* thisptr, std.ao* fmProxy);
 
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe RebootCommand* ConstructRebootCommand(RebootCommand* thisptr, std.ao* fmProxy);
 
   /// <summary>
   /// Takes the connection settings as a boost.dv, not as the ConnectionInfo pointer itself.
   /// </summary>
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe ConnectCommand* ConstructConnectCommand(ConnectCommand* thisptr, std.ao* fmProxy, boost.dv* connectionInfo);
 
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe LoadRateTableCommand* ConstructLoadRateTableCommand(LoadRateTableCommand* thisptr, std.ao* fmProxy, std.al* tariffFile);
 
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe LoadSoftwareCommand* ConstructLoadSoftwareCommand(LoadSoftwareCommand* thisptr, std.ao* fmProxy, std.al* binaryFilePath);
 
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe ReconnectCommand* ConstructReconnectCommand(ReconnectCommand* thisptr, std.ao* fmProxy, uint time);
 
   /// <summary>
   /// The proxy setters take an FMProxy pointer rather than the std.ao used by the command
   /// constructors.
   /// </summary>
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe void ProxySetTime(FMProxy* fmProxy, uint time);
 
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe void ProxySetBinaryInfo(FMProxy* fmProxy, uint binSize, uint binTime);
 
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe MachineInfo* ConstructMachineInfo(MachineInfo* thisptr);
 
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   [return: MarshalAs(UnmanagedType.U1)]
   public static extern unsafe bool IsMachineInfoValid(MachineInfo* thisptr);
 
@@ -120,22 +120,22 @@ internal partial class Module1
   /// Read the text and the code through the accessors below before destroying the same exception
   /// object.
   /// </summary>
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FpCommLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe void DestroyCommException(fpcomm.Exception* thisptr);
 
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FpCommLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe sbyte* CommExceptionWhat(fpcomm.Exception* thisptr);
 
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FpCommLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe uint CommExceptionCode(fpcomm.Exception* thisptr);
 
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FpCommLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe void DestroyMemoryException(fpcomm.MemoryException* thisptr);
 
   /// <summary>
   /// Takes the filled ConnectionInfo plus a separate port name.
   /// </summary>
-  [MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
+  [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe boost.dx* CreateProxy(boost.dx* thisptr, ConnectionInfo* cInfo, std.ao* comPortName);
 
   /// <summary>

@@ -38,7 +38,7 @@ namespace ZENLEVIO.ServiceLibManaged {
         }
         
         public virtual unsafe void SetWeightOz(byte weightOz) {
-            FPServiceLib.CuPerformAccountingProvider_SetWeightLb(this.m_UnmanagedCore, weightOz);
+            FPServiceLib.CuPerformAccountingProvider_SetWeightOz(this.m_UnmanagedCore, weightOz);
         }
         
         /// <summary>

@@ -61,6 +61,13 @@ namespace msclr.interop
 
     internal class NativeByteBuffer : context_node_base, IDisposable
     {
+        public unsafe NativeByteBuffer(sbyte** _to_object, string _from_object)
+        {
+            // StringToHGlobalAnsi allocates a null-terminated ANSI copy, which Module1.zi frees.
+            this._ptr = (sbyte*)Marshal.StringToHGlobalAnsi(_from_object).ToPointer();
+            *_to_object = this._ptr;
+        }
+
         private void Destroy()
         {
             this.FreeBuffer();
