@@ -13,7 +13,7 @@ using ZENLEVIO.ServiceLibManaged;
 
 public static unsafe class FPServiceLib
 {
-    public const uint NoError = 0, NoInstance = 1, MissingInput = 2, ScaleFault = 3, WrongSequence = 4;
+    public const uint NoError = 0, NoInstance = 1, InvalidInput = 2, ScaleFault = 3, WrongSequence = 4;
     private const int MaxCarriers = 16, MaxItems = 64;
 
     public struct ErrorInfo { public uint Code; public fixed sbyte Text[128]; }
@@ -131,13 +131,13 @@ public static unsafe class FPServiceLib
         {
             case Kind.Accounting:
                 CuPerformAccountingProvider* a = (CuPerformAccountingProvider*)p;
-                if (a->Postage == 0) return Fail(p, MissingInput, "postage is not set");
-                if (s_MeterSet && a->Postage != s_MeterPostage) return Fail(p, WrongSequence, "postage differs from the meter setting");
+                if (a->Postage == 0) return Fail(p, InvalidInput, "postage is not set");
+                if (a->WeightOz > 15) return Fail(p, InvalidInput, "ounces must be below 16");
                 return Fail(p, NoError, "");
             case Kind.SetMeter:
                 CuSetMeterProvider* m = (CuSetMeterProvider*)p;
-                if (m->Postage == 0) return Fail(p, MissingInput, "postage is not set");
-                if (m->EndorsementId == 0) return Fail(p, MissingInput, "endorsement is not set");
+                if (m->Postage == 0) return Fail(p, InvalidInput, "postage is not set");
+                if (m->EndorsementId == 0) return Fail(p, InvalidInput, "endorsement is not set");
                 s_MeterPostage = m->Postage;
                 s_MeterSet = true;
                 return Fail(p, NoError, "");
@@ -145,7 +145,7 @@ public static unsafe class FPServiceLib
                 return s_MeterSet ? Fail(p, NoError, "") : Fail(p, WrongSequence, "the meter is not set");
             case Kind.Status:
                 PsdGetStatusProvider* s = (PsdGetStatusProvider*)p;
-                if (s->Count == 0) return Fail(p, MissingInput, "no status items requested");
+                if (s->Count == 0) return Fail(p, InvalidInput, "no status items requested");
                 for (int i = 0; i < s->Count; i++)
                 {
                     s->Status[3 * i] = (byte)(s->Items[i] >> 8);
@@ -174,7 +174,7 @@ public static unsafe class FPServiceLib
             case Kind.GetWeighing:
                 return SdeGetWeighingDataProvider_Run((SdeGetWeighingDataProvider*)p);
         }
-        return Fail(p, MissingInput, "unknown provider");
+        return Fail(p, InvalidInput, "unknown provider");
     }
 
     public static void PsdGetStatusProvider_SetStatusItemRequestList(PsdGetStatusProvider* p, ushort* items, int count)
