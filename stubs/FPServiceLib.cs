@@ -348,8 +348,7 @@ public static unsafe class FPServiceLib
     }
 
     public static sbyte* StdString_c_str(StdString* s) { return s->Text != null ? s->Text : (sbyte*)Empty; }
-    private static readonly IntPtr Empty = Marshal.AllocHGlobal(1);
-    static FPServiceLib() { *(byte*)Empty = 0; }
+    private static readonly IntPtr Empty = Marshal.StringToHGlobalAnsi("");
 
     public static int TcpConnectionInfo_GetPortNum(TcpConnectionInfo* c) { return c->Port; }
     public static void TcpConnectionInfo_SetPortNum(TcpConnectionInfo* c, int port) { c->Port = port; }
