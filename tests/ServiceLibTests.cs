@@ -24,21 +24,12 @@ public unsafe class ServiceLibTests
             Assert.Equal(FPServiceLib.InvalidInput, accounting.GetErrorInfo().ErrorCode);
             Assert.Contains("postage", accounting.GetErrorInfo().ErrorText);
             accounting.SetPostage(85);
-            accounting.SetWeightOz(15);
-            Assert.True(accounting.Run());
-            Assert.Equal(FPServiceLib.NoError, accounting.GetErrorInfo().ErrorCode);
-        }
-    }
-
-    [Fact]
-    public void AccountingSendsTheOuncesAsOunces()
-    {
-        using (CuPerformAccountingProvider accounting = new CuPerformAccountingProvider())
-        {
-            accounting.SetPostage(85);
             accounting.SetWeightOz(16);
             Assert.False(accounting.Run());
             Assert.Contains("ounces", accounting.GetErrorInfo().ErrorText);
+            accounting.SetWeightOz(15);
+            Assert.True(accounting.Run());
+            Assert.Equal(FPServiceLib.NoError, accounting.GetErrorInfo().ErrorCode);
         }
     }
 
