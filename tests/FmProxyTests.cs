@@ -1,4 +1,4 @@
-// Module1 of 001_part: native strings, handle slots, ConnectionInfo and MachineInfo fields, and
+// Module1: native strings, handle slots, ConnectionInfo and MachineInfo fields, and
 // the FM proxy and its commands, run against the FMAux stand-in.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// The service library wrappers of 002_ZENLEVIOServiceLibManaged, run against the service library stand-in.
+// The service library wrappers in ZENLEVIO.ServiceLibManaged, run against the service library stand-in.
 using System;
 using System.Collections.Generic;
 using System.Threading;

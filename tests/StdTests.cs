@@ -1,4 +1,4 @@
-// 003_std: the FpComm serial/X.25 wrappers over the fpcomm stand-in, the msclr marshalling helpers
+// The FpComm serial/X.25 wrappers over the fpcomm stand-in, the msclr marshalling helpers
 // and the std assigners.
 using System;
 using System.Runtime.InteropServices;

@@ -1,7 +1,7 @@
 /*
- * The part of Module1 that 003_std calls: the serial/X.25 link entry points of the fpcomm
- * library, the release of a NativeByteBuffer, and the copy, move and swap of the native value
- * types behind the std assigners.
+ * The part of Module1 that the FpComm wrappers, the msclr helpers and the std assigners call: the
+ * serial/X.25 link entry points of the fpcomm library, the release of a NativeByteBuffer, and the
+ * copy, move and swap of the native value types behind the std assigners.
  */
 using System;
 using System.Runtime.CompilerServices;
