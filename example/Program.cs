@@ -77,7 +77,7 @@ internal static unsafe class Program
         Module1.ConstructConnectionInfo(&info);
         Module1.transportLayer(&info, ConnectionInfo.ETransportLayer.eSerial);
         MixedString port = default(MixedString);
-        Module1.AllocateInstanceHandle((e*)&port);
+        Module1.AllocateInstanceHandle((HandleSlot*)&port);
         Module1.Assign(&port, "COM1");
         Module1.comPort(&info, Module1.ToNative(&port));
         boost.dx proxy;
@@ -87,7 +87,7 @@ internal static unsafe class Program
         ConnectCommand connect;
         Module1.ConstructConnectCommand(&connect, (std.ao*)Module1.ToNative(&port), &connection);
         Console.WriteLine("fm proxy on {0}, connect: {1}", Module1.ToManaged(&port), Module1.ExecuteCommand((FMCommand*)&connect, &proxy));
-        Module1.FreeInstanceHandle((e*)&port);
+        Module1.FreeInstanceHandle((HandleSlot*)&port);
     }
 
     private static void FpComm()

@@ -39,12 +39,12 @@ internal partial class Module1
   /// <summary>
   /// Frees a buffer that NativeByteBuffer allocated on the unmanaged heap.
   /// </summary>
-  internal static unsafe void zi(void* ptr)
+  internal static unsafe void FreeNativeBuffer(void* ptr)
   {
     Marshal.FreeHGlobal(new IntPtr(ptr));
   }
 
-  internal static unsafe void ry(std.NativeCopyAssigner* target, std.NativeCopyAssigner* source)
+  internal static unsafe void CopyAssign(std.NativeCopyAssigner* target, std.NativeCopyAssigner* source)
   {
     *target = *source;
   }
@@ -52,13 +52,13 @@ internal partial class Module1
   /// <summary>
   /// Moves the source into the target and leaves the source in its default state.
   /// </summary>
-  internal static unsafe void vf(std.NativeMoveAssigner* target, std.NativeMoveAssigner* source)
+  internal static unsafe void MoveAssign(std.NativeMoveAssigner* target, std.NativeMoveAssigner* source)
   {
     *target = *source;
     *source = default(std.NativeMoveAssigner);
   }
 
-  internal static unsafe void zo(std.NativeSwapper* left, std.NativeSwapper* right)
+  internal static unsafe void Swap(std.NativeSwapper* left, std.NativeSwapper* right)
   {
     std.NativeSwapper temp = *left;
     *left = *right;

@@ -1,7 +1,7 @@
 /*
  * The rest of Module1: the names of the native libraries its entry points live in, the handle
- * slot and MixedString layouts, and bdz, which writes managed text into a MixedString's native
- * side.
+ * slot and MixedString layouts, and UpdateNative, which writes managed text into a MixedString's
+ * native side.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -10,7 +10,7 @@ using System.Runtime.InteropServices;
 /// A handle slot: the 32-bit GCHandle value in the first 4 bytes.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct e { }
+internal struct HandleSlot { }
 
 /// <summary>
 /// A 4-byte handle slot followed by the native std.ae at offset 4.
@@ -27,7 +27,7 @@ internal partial class Module1
   /// Copies rhs into a temporary ANSI buffer and assigns it to the native side; a null rhs
   /// stores an empty native string.
   /// </summary>
-  internal static unsafe void bdz(MixedString* _This, string rhs)
+  internal static unsafe void UpdateNative(MixedString* _This, string rhs)
   {
     IntPtr tmp = Marshal.StringToHGlobalAnsi(rhs);
     AssignString(Native(_This), (sbyte*)tmp.ToPointer());

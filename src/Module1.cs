@@ -144,7 +144,7 @@ internal partial class Module1
   /// returns null.
   /// </summary>
   [DebuggerStepThrough]
-  internal static unsafe e* AllocateInstanceHandle(e* instance)
+  internal static unsafe HandleSlot* AllocateInstanceHandle(HandleSlot* instance)
   {
     IntPtr handle = (IntPtr)GCHandle.Alloc(null);
     *(int*)instance = (int)handle;
@@ -157,7 +157,7 @@ internal partial class Module1
   /// free fail afterwards.
   /// </summary>
   [DebuggerStepThrough]
-  internal static unsafe void FreeInstanceHandle(e* instance)
+  internal static unsafe void FreeInstanceHandle(HandleSlot* instance)
   {
     IntPtr handle = new IntPtr(*(int*)instance);
     GCHandle gcHandle = (GCHandle)handle;
@@ -170,7 +170,7 @@ internal partial class Module1
   /// rewritten.
   /// </summary>
   [DebuggerStepThrough]
-  internal static unsafe e* SetHandleTarget(e* instance, string message)
+  internal static unsafe HandleSlot* SetHandleTarget(HandleSlot* instance, string message)
   {
     IntPtr handle = new IntPtr(*(int*)instance);
     GCHandle gcHandle = (GCHandle)handle;
@@ -181,7 +181,7 @@ internal partial class Module1
   /// <summary>
   /// Throws InvalidCastException if the target is not a string.
   /// </summary>
-  internal static unsafe string GetHandleTarget(e* instance)
+  internal static unsafe string GetHandleTarget(HandleSlot* instance)
   {
     IntPtr handle = new IntPtr(*(int*)instance);
     GCHandle gcHandle = (GCHandle)handle;
@@ -192,7 +192,7 @@ internal partial class Module1
   /// Allocates the handle with its target already set, which does in one step what the no-target
   /// overload plus SetHandleTarget do in two.
   /// </summary>
-  internal static unsafe e* AllocateInstanceHandle(e* instance, string message)
+  internal static unsafe HandleSlot* AllocateInstanceHandle(HandleSlot* instance, string message)
   {
     IntPtr handle = (IntPtr)GCHandle.Alloc(message);
     *(int*)instance = (int)handle;
@@ -316,12 +316,12 @@ internal partial class Module1
   }
 
   /// <summary>
-  /// The handle slot is read through the same e* layout, so a MixedString's first 4 bytes must hold
-  /// a handle from AllocateInstanceHandle.
+  /// The handle slot is read through the same HandleSlot* layout, so a MixedString's first 4 bytes
+  /// must hold a handle from AllocateInstanceHandle.
   /// </summary>
   internal static unsafe string Managed(MixedString* _This)
   {
-    string managed = GetHandleTarget((e*)_This);
+    string managed = GetHandleTarget((HandleSlot*)_This);
     return managed;
   }
 
@@ -477,14 +477,14 @@ internal partial class Module1
   }
 
   /// <summary>
-  /// Sets the managed target first, then passes rhs to bdz.
+  /// Sets the managed target first, then passes rhs to UpdateNative.
   /// </summary>
   internal static unsafe MixedString* Assign(MixedString* _This, string rhs)
   {
     IntPtr handle = new IntPtr(*(int*)_This);
     GCHandle gcHandle = (GCHandle)handle;
     gcHandle.Target = rhs;
-    bdz(_This, rhs);
+    UpdateNative(_This, rhs);
     return _This;
   }
 

@@ -22,7 +22,7 @@ public unsafe class FmProxyTests
     {
         MixedString* text = (MixedString*)Marshal.AllocHGlobal(sizeof(MixedString));
         *text = default(MixedString);
-        Module1.AllocateInstanceHandle((e*)text);
+        Module1.AllocateInstanceHandle((HandleSlot*)text);
         return Module1.Assign(text, value);
     }
 
@@ -175,16 +175,16 @@ public unsafe class FmProxyTests
         Assert.Equal("COM1", Module1.ToManaged(text));
         Module1.Assign(text, Module1.ToNative(Text(null)));
         Assert.Equal("", Module1.ToManaged(text));
-        Module1.FreeInstanceHandle((e*)text);
+        Module1.FreeInstanceHandle((HandleSlot*)text);
         Assert.Throws<InvalidOperationException>(() => Module1.ToManaged(text));
-        Assert.Throws<InvalidOperationException>(() => Module1.FreeInstanceHandle((e*)text));
+        Assert.Throws<InvalidOperationException>(() => Module1.FreeInstanceHandle((HandleSlot*)text));
     }
 
     [Fact]
     public void HandleSlotsHoldATargetOnlyOnceOneIsSet()
     {
-        e slot;
-        e* handle = Module1.AllocateInstanceHandle(&slot);
+        HandleSlot slot;
+        HandleSlot* handle = Module1.AllocateInstanceHandle(&slot);
         Assert.Null(Module1.GetHandleTarget(handle));
         Module1.SetHandleTarget(handle, "message");
         Assert.Equal("message", Module1.GetHandleTarget(handle));

@@ -1,6 +1,6 @@
 /*
- * Forwards copy assignment of the native value type to Module1.ry, passing the target and source
- * pointers in that order.
+ * Forwards copy assignment of the native value type to Module1.CopyAssign, passing the target and
+ * source pointers in that order.
  */
 namespace std
 {
@@ -13,7 +13,7 @@ namespace std
         [SpecialName]
         public static unsafe void CopyAssign(NativeCopyAssigner* target, NativeCopyAssigner* source)
         {
-            Module1.ry(target, source);
+            Module1.CopyAssign(target, source);
         }
     }
 }

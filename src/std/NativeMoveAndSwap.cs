@@ -1,6 +1,6 @@
 /*
- * Forwards move assignment and swapping of native value types to Module1.vf and Module1.zo,
- * passing both pointers unchanged in the order received.
+ * Forwards move assignment and swapping of native value types to Module1.MoveAssign and
+ * Module1.Swap, passing both pointers unchanged in the order received.
  */
 namespace std
 {
@@ -11,18 +11,18 @@ namespace std
     internal struct NativeMoveAssigner
     {
         [SpecialName]
-        public static unsafe void MoveAssign(NativeMoveAssigner* df1, NativeMoveAssigner* df2)
+        public static unsafe void MoveAssign(NativeMoveAssigner* target, NativeMoveAssigner* source)
         {
-            Module1.vf(df1, df2);
+            Module1.MoveAssign(target, source);
         }
     }
 
     internal struct NativeSwapper
     {
         [SpecialName]
-        public static unsafe void SwapWith(NativeSwapper* df1, NativeSwapper* df2)
+        public static unsafe void SwapWith(NativeSwapper* left, NativeSwapper* right)
         {
-            Module1.zo(df1, df2);
+            Module1.Swap(left, right);
         }
     }
 }

@@ -63,7 +63,8 @@ namespace msclr.interop
     {
         public unsafe NativeByteBuffer(sbyte** _to_object, string _from_object)
         {
-            // StringToHGlobalAnsi allocates a null-terminated ANSI copy, which Module1.zi frees.
+            // StringToHGlobalAnsi allocates a null-terminated ANSI copy, which
+            // Module1.FreeNativeBuffer frees.
             this._ptr = (sbyte*)Marshal.StringToHGlobalAnsi(_from_object).ToPointer();
             *_to_object = this._ptr;
         }
@@ -76,10 +77,10 @@ namespace msclr.interop
         private unsafe void FreeBuffer()
         {
             // A null pointer is skipped, so a buffer that was never set is not passed to
-            // Module1.zi.
+            // Module1.FreeNativeBuffer.
             if (this._ptr != null)
             {
-                Module1.zi((void*)this._ptr);
+                Module1.FreeNativeBuffer(this._ptr);
             }
         }
 
