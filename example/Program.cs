@@ -80,9 +80,9 @@ internal static unsafe class Program
         Module1.AllocateInstanceHandle((HandleSlot*)&port);
         Module1.Assign(&port, "COM1");
         Module1.comPort(&info, Module1.ToNative(&port));
-        boost.dx proxy;
+        boost.FMProxyPtr proxy;
         Module1.CreateProxy(&proxy, &info, (std.ao*)Module1.ToNative(&port));
-        boost.dv connection;
+        boost.ConnectionInfoPtr connection;
         *(ConnectionInfo**)&connection = &info;
         ConnectCommand connect;
         Module1.ConstructConnectCommand(&connect, (std.ao*)Module1.ToNative(&port), &connection);

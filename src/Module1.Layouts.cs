@@ -13,7 +13,7 @@ using System.Runtime.InteropServices;
 internal struct HandleSlot { }
 
 /// <summary>
-/// A 4-byte handle slot followed by the native std.ae at offset 4.
+/// A 4-byte handle slot followed by the native std.basic_string at offset 4.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 32)]
 internal struct MixedString { }

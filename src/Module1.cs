@@ -4,8 +4,8 @@
  * enum fields of ConnectionInfo and MachineInfo are read and written as 4-byte ints. String-like
  * fields are returned as pointers into the object and written through AssignString. A MixedString
  * keeps a 32-bit GCHandle value at offset 0 that refers to a managed string, next to a native
- * std.ae at offset 4, and the Assign overloads update both sides so they stay in step. A handle
- * slot must be filled by AllocateInstanceHandle before the target accessors run, and
+ * std.basic_string at offset 4, and the Assign overloads update both sides so they stay in step. A
+ * handle slot must be filled by AllocateInstanceHandle before the target accessors run, and
  * FreeInstanceHandle zeroes it.
  */
 using FMAux.FMCommandLib;
@@ -22,21 +22,21 @@ internal partial class Module1
 {
   // Methods
   [DllImport(FMAuxLibrary, EntryPoint = "AssignStringFromString", SetLastError = true, CallingConvention = ThisCall), MethodImpl(Unmanaged), SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.ae* AssignString(std.ae* thisptr, std.ae* other);
+  public static extern unsafe std.basic_string* AssignString(std.basic_string* thisptr, std.basic_string* other);
 
   /// <summary>
   /// Thiscall passes the target object as the first argument; this overload assigns from an sbyte
-  /// pointer instead of from another std.ae.
+  /// pointer instead of from another std.basic_string.
   /// </summary>
   [DllImport(FMAuxLibrary, EntryPoint = "AssignStringFromChars", SetLastError = true, CallingConvention = ThisCall), MethodImpl(Unmanaged), SuppressUnmanagedCodeSecurity]
-  public static extern unsafe std.ae* AssignString(std.ae* thisptr, sbyte* ptr);
+  public static extern unsafe std.basic_string* AssignString(std.basic_string* thisptr, sbyte* ptr);
 
   /// <summary>
   /// UpdateManaged reads this result as a null-terminated ANSI string, so it must stay valid until
   /// Marshal.PtrToStringAnsi has copied it.
   /// </summary>
   [DllImport(FMAuxLibrary, EntryPoint = "CStr", SetLastError = true, CallingConvention = ThisCall), MethodImpl(Unmanaged), SuppressUnmanagedCodeSecurity]
-  public static extern unsafe sbyte* CStr(std.ae* thisptr);
+  public static extern unsafe sbyte* CStr(std.basic_string* thisptr);
 
   /// <summary>
   /// The result is marshalled as a one-byte bool; UpdateManaged uses it to choose between
@@ -44,7 +44,7 @@ internal partial class Module1
   /// </summary>
   [DllImport(FMAuxLibrary, EntryPoint = "IsEmpty", SetLastError = true, CallingConvention = ThisCall), MethodImpl(Unmanaged), SuppressUnmanagedCodeSecurity]
   [return: MarshalAs(UnmanagedType.U1)]
-  public static extern unsafe bool IsEmpty(std.ae* thisptr);
+  public static extern unsafe bool IsEmpty(std.basic_string* thisptr);
 
   /// <summary>
   /// Each Construct method takes the memory to build into as thisptr, followed by its settings;
@@ -54,11 +54,11 @@ internal partial class Module1
   public static extern unsafe ConnectionInfo* ConstructConnectionInfo(ConnectionInfo* thisptr);
 
   /// <summary>
-  /// Runs a constructed command against a proxy of the same boost.dx type that CreateProxy builds
-  /// into, and reports the outcome as an EFmProxyError.
+  /// Runs a constructed command against a proxy of the same boost.FMProxyPtr type that CreateProxy
+  /// builds into, and reports the outcome as an EFmProxyError.
   /// </summary>
   [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
-  public static extern unsafe EFmProxyError ExecuteCommand(FMCommand* thisptr, boost.dx* fmProxyPtr);
+  public static extern unsafe EFmProxyError ExecuteCommand(FMCommand* thisptr, boost.FMProxyPtr* fmProxyPtr);
 
   /// <summary>
   /// The delay time is passed through as a raw uint with no range check here.
@@ -85,10 +85,11 @@ internal partial class Module1
   public static extern unsafe RebootCommand* ConstructRebootCommand(RebootCommand* thisptr, std.ao* fmProxy);
 
   /// <summary>
-  /// Takes the connection settings as a boost.dv, not as the ConnectionInfo pointer itself.
+  /// Takes the connection settings as a boost.ConnectionInfoPtr, not as the ConnectionInfo pointer
+  /// itself.
   /// </summary>
   [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
-  public static extern unsafe ConnectCommand* ConstructConnectCommand(ConnectCommand* thisptr, std.ao* fmProxy, boost.dv* connectionInfo);
+  public static extern unsafe ConnectCommand* ConstructConnectCommand(ConnectCommand* thisptr, std.ao* fmProxy, boost.ConnectionInfoPtr* connectionInfo);
 
   [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
   public static extern unsafe LoadRateTableCommand* ConstructLoadRateTableCommand(LoadRateTableCommand* thisptr, std.ao* fmProxy, std.al* tariffFile);
@@ -136,7 +137,7 @@ internal partial class Module1
   /// Takes the filled ConnectionInfo plus a separate port name.
   /// </summary>
   [DllImport(FMAuxLibrary), MethodImpl(Unmanaged | PreserveSig), SuppressUnmanagedCodeSecurity]
-  public static extern unsafe boost.dx* CreateProxy(boost.dx* thisptr, ConnectionInfo* cInfo, std.ao* comPortName);
+  public static extern unsafe boost.FMProxyPtr* CreateProxy(boost.FMProxyPtr* thisptr, ConnectionInfo* cInfo, std.ao* comPortName);
 
   /// <summary>
   /// Allocates a handle with no target and stores its value as a 32-bit int in the first 4 bytes of
@@ -240,44 +241,44 @@ internal partial class Module1
   /// Returns a pointer into the object, not a copy: writes through it change the ConnectionInfo,
   /// and the pointer is valid only as long as the object is.
   /// </summary>
-  internal static unsafe std.ae* comPort(ConnectionInfo* thisptr)
+  internal static unsafe std.basic_string* comPort(ConnectionInfo* thisptr)
   {
-    std.ae* comPort = (std.ae*)((byte*)thisptr + 16);
+    std.basic_string* comPort = (std.basic_string*)((byte*)thisptr + 16);
     return comPort;
   }
 
   /// <summary>
   /// Writes through AssignString rather than copying bytes over the field.
   /// </summary>
-  internal static unsafe void comPort(ConnectionInfo* thisptr, std.ae* comPort)
+  internal static unsafe void comPort(ConnectionInfo* thisptr, std.basic_string* comPort)
   {
-    AssignString((std.ae*)((byte*)thisptr + 16), comPort);
+    AssignString((std.basic_string*)((byte*)thisptr + 16), comPort);
   }
 
   /// <summary>
   /// String fields sit 28 bytes apart: comPort at 16, ipPort at 44, ipAddress at 72, and 72 + 28
   /// gives the timeout at 100.
   /// </summary>
-  internal static unsafe std.ae* ipPort(ConnectionInfo* thisptr)
+  internal static unsafe std.basic_string* ipPort(ConnectionInfo* thisptr)
   {
-    std.ae* ipPort = (std.ae*)((byte*)thisptr + 44);
+    std.basic_string* ipPort = (std.basic_string*)((byte*)thisptr + 44);
     return ipPort;
   }
 
-  internal static unsafe void ipPort(ConnectionInfo* thisptr, std.ae* ipPort)
+  internal static unsafe void ipPort(ConnectionInfo* thisptr, std.basic_string* ipPort)
   {
-    AssignString((std.ae*)((byte*)thisptr + 44), ipPort);
+    AssignString((std.basic_string*)((byte*)thisptr + 44), ipPort);
   }
 
-  internal static unsafe std.ae* ipAddress(ConnectionInfo* thisptr)
+  internal static unsafe std.basic_string* ipAddress(ConnectionInfo* thisptr)
   {
-    std.ae* ipAddress = (std.ae*)((byte*)thisptr + 72);
+    std.basic_string* ipAddress = (std.basic_string*)((byte*)thisptr + 72);
     return ipAddress;
   }
 
-  internal static unsafe void ipAddress(ConnectionInfo* thisptr, std.ae* ipAddress)
+  internal static unsafe void ipAddress(ConnectionInfo* thisptr, std.basic_string* ipAddress)
   {
-    AssignString((std.ae*)((byte*)thisptr + 72), ipAddress);
+    AssignString((std.basic_string*)((byte*)thisptr + 72), ipAddress);
   }
 
   internal static unsafe uint x25ConnectTimeout(ConnectionInfo* thisptr)
@@ -325,16 +326,16 @@ internal partial class Module1
     return managed;
   }
 
-  internal static unsafe std.ae* Native(MixedString* _This)
+  internal static unsafe std.basic_string* Native(MixedString* _This)
   {
     // The native value starts right after the 4-byte handle.
-    std.ae* unmanaged = (std.ae*)((byte*)_This + 4);
+    std.basic_string* unmanaged = (std.basic_string*)((byte*)_This + 4);
     return unmanaged;
   }
 
-  internal static unsafe std.ae* ToNative(MixedString* _This)
+  internal static unsafe std.basic_string* ToNative(MixedString* _This)
   {
-    std.ae* ptr = Native(_This);
+    std.basic_string* ptr = Native(_This);
     return ptr;
   }
 
@@ -348,26 +349,26 @@ internal partial class Module1
   /// MachineInfo strings also take 28 bytes each: sdid at 4 and psn at 32, with the int countryCode
   /// at 60 right after psn ends.
   /// </summary>
-  internal static unsafe std.ae* sdid(MachineInfo* thisptr)
+  internal static unsafe std.basic_string* sdid(MachineInfo* thisptr)
   {
-    std.ae* sdid = (std.ae*)((byte*)thisptr + 4);
+    std.basic_string* sdid = (std.basic_string*)((byte*)thisptr + 4);
     return sdid;
   }
 
-  internal static unsafe void sdid(MachineInfo* thisptr, std.ae* sdid)
+  internal static unsafe void sdid(MachineInfo* thisptr, std.basic_string* sdid)
   {
-    AssignString((std.ae*)((byte*)thisptr + 4), sdid);
+    AssignString((std.basic_string*)((byte*)thisptr + 4), sdid);
   }
 
-  internal static unsafe std.ae* psn(MachineInfo* thisptr)
+  internal static unsafe std.basic_string* psn(MachineInfo* thisptr)
   {
-    std.ae* psn = (std.ae*)((byte*)thisptr + 32);
+    std.basic_string* psn = (std.basic_string*)((byte*)thisptr + 32);
     return psn;
   }
 
-  internal static unsafe void psn(MachineInfo* thisptr, std.ae* psn)
+  internal static unsafe void psn(MachineInfo* thisptr, std.basic_string* psn)
   {
-    AssignString((std.ae*)((byte*)thisptr + 32), psn);
+    AssignString((std.basic_string*)((byte*)thisptr + 32), psn);
   }
 
   internal static unsafe int countryCode(MachineInfo* thisptr)
@@ -382,26 +383,26 @@ internal partial class Module1
     *(int*)((byte*)thisptr + 60) = countryCode;
   }
 
-  internal static unsafe std.ae* country(MachineInfo* thisptr)
+  internal static unsafe std.basic_string* country(MachineInfo* thisptr)
   {
-    std.ae* country = (std.ae*)((byte*)thisptr + 64);
+    std.basic_string* country = (std.basic_string*)((byte*)thisptr + 64);
     return country;
   }
 
-  internal static unsafe void country(MachineInfo* thisptr, std.ae* country)
+  internal static unsafe void country(MachineInfo* thisptr, std.basic_string* country)
   {
-    AssignString((std.ae*)((byte*)thisptr + 64), country);
+    AssignString((std.basic_string*)((byte*)thisptr + 64), country);
   }
 
-  internal static unsafe std.ae* fmid(MachineInfo* thisptr)
+  internal static unsafe std.basic_string* fmid(MachineInfo* thisptr)
   {
-    std.ae* fmid = (std.ae*)((byte*)thisptr + 92);
+    std.basic_string* fmid = (std.basic_string*)((byte*)thisptr + 92);
     return fmid;
   }
 
-  internal static unsafe void fmid(MachineInfo* thisptr, std.ae* fmid)
+  internal static unsafe void fmid(MachineInfo* thisptr, std.basic_string* fmid)
   {
-    AssignString((std.ae*)((byte*)thisptr + 92), fmid);
+    AssignString((std.basic_string*)((byte*)thisptr + 92), fmid);
   }
 
   internal static unsafe uint swVersion(MachineInfo* thisptr)
@@ -418,26 +419,26 @@ internal partial class Module1
   /// <summary>
   /// sdSwStatus at 124 and sdHwStatus at 152 are followed by machineType at 180, which is 152 + 28.
   /// </summary>
-  internal static unsafe std.ae* sdSwStatus(MachineInfo* thisptr)
+  internal static unsafe std.basic_string* sdSwStatus(MachineInfo* thisptr)
   {
-    std.ae* sdSwStatus = (std.ae*)((byte*)thisptr + 124);
+    std.basic_string* sdSwStatus = (std.basic_string*)((byte*)thisptr + 124);
     return sdSwStatus;
   }
 
-  internal static unsafe void sdSwStatus(MachineInfo* thisptr, std.ae* sdswstatus)
+  internal static unsafe void sdSwStatus(MachineInfo* thisptr, std.basic_string* sdswstatus)
   {
-    AssignString((std.ae*)((byte*)thisptr + 124), sdswstatus);
+    AssignString((std.basic_string*)((byte*)thisptr + 124), sdswstatus);
   }
 
-  internal static unsafe std.ae* sdHwStatus(MachineInfo* thisptr)
+  internal static unsafe std.basic_string* sdHwStatus(MachineInfo* thisptr)
   {
-    std.ae* sdHwStatus = (std.ae*)((byte*)thisptr + 152);
+    std.basic_string* sdHwStatus = (std.basic_string*)((byte*)thisptr + 152);
     return sdHwStatus;
   }
 
-  internal static unsafe void sdHwStatus(MachineInfo* thisptr, std.ae* sdhwstatus)
+  internal static unsafe void sdHwStatus(MachineInfo* thisptr, std.basic_string* sdhwstatus)
   {
-    AssignString((std.ae*)((byte*)thisptr + 152), sdhwstatus);
+    AssignString((std.basic_string*)((byte*)thisptr + 152), sdhwstatus);
   }
 
   internal static unsafe MachineInfo.EMachineType machineType(MachineInfo* thisptr)
@@ -468,9 +469,9 @@ internal partial class Module1
   /// Writes the native side first, then refreshes the managed copy, and returns _This so calls can
   /// be chained.
   /// </summary>
-  internal static unsafe MixedString* Assign(MixedString* _This, std.ae* rhs)
+  internal static unsafe MixedString* Assign(MixedString* _This, std.basic_string* rhs)
   {
-    AssignString((std.ae*)((byte*)_This + 4), rhs);
+    AssignString((std.basic_string*)((byte*)_This + 4), rhs);
     // The managed text is taken from rhs, not from the stored native copy.
     UpdateManaged(_This, rhs);
     return _This;
@@ -492,7 +493,7 @@ internal partial class Module1
   /// An empty source stores "" rather than null, so ToManaged returns a string after an assignment
   /// made through this path.
   /// </summary>
-  internal static unsafe void UpdateManaged(MixedString* _This, std.ae* rString)
+  internal static unsafe void UpdateManaged(MixedString* _This, std.basic_string* rString)
   {
     if (!IsEmpty(rString))
     {

@@ -9,19 +9,19 @@ using System.Runtime.InteropServices;
 namespace std
 {
     /// <summary>A 28-byte native narrow string; all-zero memory is an empty string.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 28)] public struct ae { }
-    /// <summary>A file path, laid out as std.ae.</summary>
+    [StructLayout(LayoutKind.Sequential, Size = 28)] public struct basic_string { }
+    /// <summary>A file path, laid out as std.basic_string.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 28)] public struct al { }
-    /// <summary>A name or path, laid out as std.ae.</summary>
+    /// <summary>A name or path, laid out as std.basic_string.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 28)] public struct ao { }
 }
 
 namespace boost
 {
     /// <summary>A shared pointer whose first 8 bytes hold the FMProxy pointer.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 16)] public struct dx { }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] public struct FMProxyPtr { }
     /// <summary>A shared pointer whose first 8 bytes hold the ConnectionInfo pointer.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 16)] public struct dv { }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] public struct ConnectionInfoPtr { }
 }
 
 namespace FMAux.FMProxyLib

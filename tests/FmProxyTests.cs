@@ -32,14 +32,14 @@ public unsafe class FmProxyTests
     }
 
     // A proxy for COM1 over a serial link, connected by a ConnectCommand.
-    private static boost.dx Proxy()
+    private static boost.FMProxyPtr Proxy()
     {
         ConnectionInfo info;
         Module1.ConstructConnectionInfo(&info);
         Module1.comPort(&info, Module1.ToNative(Port));
-        boost.dx proxy;
+        boost.FMProxyPtr proxy;
         Module1.CreateProxy(&proxy, &info, Name);
-        boost.dv settings;
+        boost.ConnectionInfoPtr settings;
         *(ConnectionInfo**)&settings = &info;
         ConnectCommand command;
         Module1.ConstructConnectCommand(&command, Name, &settings);
@@ -68,7 +68,7 @@ public unsafe class FmProxyTests
         Assert.Equal(30u, Module1.appReceiveTimeout(&info));
         Assert.True(Module1.IsEmpty(Module1.comPort(&info)));
 
-        boost.dx proxy;
+        boost.FMProxyPtr proxy;
         Module1.CreateProxy(&proxy, &info, Name);
         ReconnectCommand reconnect;
         Module1.ConstructReconnectCommand(&reconnect, Name, 0);
@@ -78,7 +78,7 @@ public unsafe class FmProxyTests
     [Fact]
     public void ProxyTimeAndBinaryInfoGoIntoTheBackup()
     {
-        boost.dx proxy = Proxy();
+        boost.FMProxyPtr proxy = Proxy();
         Module1.ProxySetTime(*(FMProxy**)&proxy, 1234);
         Module1.ProxySetBinaryInfo(*(FMProxy**)&proxy, 56, 78);
         string file = System.IO.Path.GetTempFileName();
@@ -92,7 +92,7 @@ public unsafe class FmProxyTests
     [Fact]
     public void EachCommandRunsOnAConnectedProxy()
     {
-        boost.dx proxy = Proxy();
+        boost.FMProxyPtr proxy = Proxy();
         string file = System.IO.Path.GetTempFileName();
         File.WriteAllText(file, "12345");
         Module1.ProxySetBinaryInfo(*(FMProxy**)&proxy, 5, 0);
@@ -124,7 +124,7 @@ public unsafe class FmProxyTests
     [Fact]
     public void CommandsReportWrongProxyMissingFilesBadModesAndBinaryMismatch()
     {
-        boost.dx proxy = Proxy();
+        boost.FMProxyPtr proxy = Proxy();
         string missing = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString());
         LoadClicheCommand other;
         Module1.ConstructLoadClicheCommand(&other, (std.ao*)Path("COM2"), Path(missing));
