@@ -499,7 +499,7 @@ internal partial class Module1
     {
       // PtrToStringAnsi copies bytes up to the first zero byte, so text after an embedded zero is
       // not carried over.
-      IntPtr ptr = new IntPtr((void*)CStr(rString));
+      IntPtr ptr = new IntPtr(CStr(rString));
       string value = Marshal.PtrToStringAnsi(ptr);
       IntPtr handle = new IntPtr(*(int*)_This);
       GCHandle gcHandle = (GCHandle)handle;

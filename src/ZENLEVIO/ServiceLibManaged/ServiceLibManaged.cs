@@ -168,7 +168,7 @@ namespace ZENLEVIO.ServiceLibManaged {
             // Copies the string into a null-terminated ANSI buffer on the unmanaged heap. The
             // buffer is freed right after the native call, so the native side cannot keep the
             // pointer beyond that call.
-            sbyte* tmp = ((sbyte*)(void*)(System.IntPtr)Marshal.StringToHGlobalAnsi(registryRoot));
+            sbyte* tmp = (sbyte*)Marshal.StringToHGlobalAnsi(registryRoot).ToPointer();
             FPServiceLib.ManagedFPServiceLib_Instance(tmp);
             Marshal.FreeHGlobal(((System.IntPtr)(tmp)));
         }
@@ -237,9 +237,7 @@ namespace ZENLEVIO.ServiceLibManaged {
         /// 3 and sub 12 give "3.12", and sub 2 gives "3.2".
         /// </summary>
         public unsafe static string GetSDEReleaseString(FPServiceLib.SdeRelease* rel) {
-            string retVal = null;
-            retVal = string.Format("{0}.{1}", (*FPServiceLib.SdeRelease_GetMainRelease_ubyte(rel)), (*FPServiceLib.SdeRelease_GetSubRelease_ubyte(rel)));
-            return retVal;
+            return string.Format("{0}.{1}", (*FPServiceLib.SdeRelease_GetMainRelease_ubyte(rel)), (*FPServiceLib.SdeRelease_GetSubRelease_ubyte(rel)));
         }
         
         /// <summary>
@@ -247,13 +245,8 @@ namespace ZENLEVIO.ServiceLibManaged {
         /// pointer, so the call can be nested in another native call.
         /// </summary>
         public unsafe static FPServiceLib.SdeRelease* GetSDERelease(FPServiceLib.SdeRelease* p, string info) {
-            string[] input;
-            char[] temp_toSplit = null;
-            input = null;
-            temp_toSplit = new char[1];
-            temp_toSplit[0] = '.';
             // A null info throws a NullReferenceException here, before anything is written to p.
-            input = info.Split(temp_toSplit);
+            string[] input = info.Split('.');
             int main;
             int sub;
             main = 0;
@@ -268,8 +261,7 @@ namespace ZENLEVIO.ServiceLibManaged {
             // The byte casts keep only the low eight bits; for example, "4.300" stores sub 44,
             // because 300 − 256 = 44.
             FPServiceLib.SdeRelease_Set_ubyte(p, ((byte)(main)), ((byte)(sub)));
-            FPServiceLib.SdeRelease* retVal = p;
-            return retVal;
+            return p;
         }
         
         /// <summary>
@@ -279,8 +271,6 @@ namespace ZENLEVIO.ServiceLibManaged {
         /// </summary>
         public unsafe static System.DateTime ConvertFromMeterDateTime(FPServiceLib.SdeDate* date, FPServiceLib.SdeTime* time) {
             ushort year;
-            System.DateTime retVal;
-            System.DateTime temp_addVal;
             int day;
             int month;
             int hour;
@@ -298,9 +288,7 @@ namespace ZENLEVIO.ServiceLibManaged {
             hour = (*FPServiceLib.SdeTime_GetHour_ubyte(time));
             minute = (*FPServiceLib.SdeTime_GetMinute_ubyte(time));
             second = (*FPServiceLib.SdeTime_GetSecond_ubyte(time));
-            temp_addVal = new System.DateTime(year, month, day, hour, minute, second);
-            retVal = temp_addVal;
-            return retVal;
+            return new System.DateTime(year, month, day, hour, minute, second);
         }
     }
 
@@ -413,15 +401,7 @@ namespace ZENLEVIO.ServiceLibManaged {
         public unsafe bool ReinitRequested {
             [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get {
-                byte temp_addVal;
-                if ((FPServiceLib.SdeOpeningData_IsReinitRequested(this.m_UnmanagedCore) != 0)) {
-                    temp_addVal = 1;
-                }
-                else {
-                    temp_addVal = 0;
-                }
-                bool retVal = temp_addVal != 0;
-                return retVal;
+                return FPServiceLib.SdeOpeningData_IsReinitRequested(this.m_UnmanagedCore) != 0;
             }
             [param: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             set {
@@ -533,16 +513,13 @@ namespace ZENLEVIO.ServiceLibManaged {
         /// </summary>
         public unsafe System.Enum WeightFormat {
             get {
-                System.Enum temp_addVal;
                 if (((*FPServiceLib.SdeWeighingData_GetWeightFormat_ubyte(this.m_UnmanagedCore)) 
                             == 1)) {
-                    temp_addVal = (System.Enum)(EWeightFormats.Gram);
+                    return EWeightFormats.Gram;
                 }
                 else {
-                    temp_addVal = (System.Enum)(EWeightFormats.Ounce);
+                    return EWeightFormats.Ounce;
                 }
-                System.Enum retVal = temp_addVal;
-                return retVal;
             }
         }
         
@@ -915,7 +892,7 @@ namespace ZENLEVIO.ServiceLibManaged {
             // A non-empty host is copied into a temporary ANSI buffer that is freed right after
             // the call. A null or empty host sends a null pointer to native code instead.
             if (!string.IsNullOrEmpty(host)) {
-                sbyte* tmp = ((sbyte*)(void*)(System.IntPtr)Marshal.StringToHGlobalAnsi(host));
+                sbyte* tmp = (sbyte*)Marshal.StringToHGlobalAnsi(host).ToPointer();
                 FPServiceLib.TcpConnectionInfo_SetHost(((FPServiceLib.TcpConnectionInfo*)(this.m_UnmanagedCore)), tmp);
                 Marshal.FreeHGlobal(((System.IntPtr)(tmp)));
             }
